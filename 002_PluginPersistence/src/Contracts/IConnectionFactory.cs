@@ -1,0 +1,15 @@
+using Genetec.Sdk.Plugin;
+using System.Data.SqlClient;
+
+namespace PluginPersistence.Contracts
+{
+    public interface IConnectionFactory
+    {
+        /// <summary>
+        /// Callers dispose the returned connection, so each call should give a new instance.
+        /// </summary>
+        SqlConnection GetNewConnection();
+
+        bool UpdateInformation(DatabaseConfiguration information);
+    }
+}
