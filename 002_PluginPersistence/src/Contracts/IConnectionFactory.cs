@@ -1,5 +1,5 @@
 using Genetec.Sdk.Plugin;
-using System.Data.SqlClient;
+using System.Data.Common;
 
 namespace PluginPersistence.Contracts
 {
@@ -8,7 +8,7 @@ namespace PluginPersistence.Contracts
         /// <summary>
         /// Callers dispose the returned connection, so each call should give a new instance.
         /// </summary>
-        SqlConnection GetNewConnection();
+        DbConnection GetNewConnection();
 
         bool UpdateInformation(DatabaseConfiguration information);
     }

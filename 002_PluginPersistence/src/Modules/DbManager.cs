@@ -79,7 +79,9 @@ namespace PluginPersistence.Modules
         }
 
         public void DeleteWithRetentionTimestamp(DateTime retentionTimeStamp)
-        {}
+        {
+            m_objectDBHandler.DeleteWithRetentionDatetime(retentionTimeStamp);
+        }
 
         private void InitializeMapDbModels()
         {
