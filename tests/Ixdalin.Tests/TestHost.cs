@@ -1,9 +1,11 @@
 using System;
 using System.Drawing;
 using System.Text;
+using AutoMapper;
 using Genetec.Sdk;
 using Genetec.Sdk.Entities;
 using Genetec.Sdk.Media.Video;
+using PluginPersistence.Modules;
 using Xunit;
 
 // The tests share one stand-in database, which each creation empties.
@@ -20,6 +22,16 @@ namespace Ixdalin.Tests
         public static readonly Guid OnvifMetadata = new Guid("b23f13aa-1f1d-4d87-865a-d1d706584504");
 
         public Engine Engine { get; } = new Engine();
+
+        /// <summary>
+        /// DbManager configures AutoMapper's static mapper, which takes one configuration a
+        /// process: a test process that makes several DbManagers resets it first.
+        /// </summary>
+        public static DbManager NewDbManager()
+        {
+            Mapper.Reset();
+            return new DbManager();
+        }
 
         public Camera AddCamera(string name, params string[] frames)
         {
