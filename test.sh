@@ -1,23 +1,6 @@
 #!/usr/bin/env bash
-# Installs what is missing (Mono, libgdiplus, PostgreSQL), starts the stand-in database, builds
-# the whole solution and runs the tests.
+# Sets up and builds (setup.sh), then runs the tests.
 set -euo pipefail
 cd "$(dirname "$0")"
-
-if ! dpkg -s mono-complete libgdiplus postgresql >/dev/null 2>&1; then
-    apt-get update
-    DEBIAN_FRONTEND=noninteractive apt-get install -y mono-complete libgdiplus postgresql
-fi
-
-# The stand-in for the host's SQL Server: the newest PostgreSQL installed, on this machine.
-version=$(ls /usr/lib/postgresql | sort -n | tail -n 1)
-pg_lsclusters -h | grep -q "^$version main" || pg_createcluster "$version" main
-pg_ctlcluster "$version" main start 2>/dev/null || pg_ctlcluster "$version" main status >/dev/null
-su postgres -c "psql -tAc \"SELECT 1 FROM pg_roles WHERE rolname = 'ixdalin'\"" | grep -q 1 ||
-    su postgres -c "psql -c \"CREATE ROLE ixdalin LOGIN PASSWORD 'ixdalin'\""
-su postgres -c "psql -tAc \"SELECT 1 FROM pg_database WHERE datname = 'ixdalin'\"" | grep -q 1 ||
-    su postgres -c "createdb -O ixdalin ixdalin"
-export IXDALIN_DATABASE="${IXDALIN_DATABASE:-Host=localhost;Database=ixdalin;Username=ixdalin;Password=ixdalin;Timezone=UTC}"
-
-dotnet build IxdalinObjectSearch.slnx
+./setup.sh
 dotnet test tests/Ixdalin.Tests/Ixdalin.Tests.csproj --no-build

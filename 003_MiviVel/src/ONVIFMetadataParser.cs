@@ -36,6 +36,11 @@ namespace MiviVel
         private float m_velocityMultiplier = (float)3.6;
         private Guid m_onvifMetadataGuid = new Guid("b23f13aa-1f1d-4d87-865a-d1d706584504");
 
+        /// <summary>
+        /// When the last batch of analytics events left, or the parser was created.
+        /// </summary>
+        private DateTime m_dtMetaKeeper = DateTime.Now;
+
         public ONVIFMetadataParser(IEngine engine, Camera camera, string metric)
         {
             m_engine = engine;
@@ -268,32 +273,37 @@ namespace MiviVel
             {
                 foreach (XmlNode xFrame in xVideoNode.SelectNodes("wsnt:NotificationMessage", nsmgr))
                 {
-                    // The XPath starting with "//" searches the whole document, not just this
-                    // message, so every iteration reads the first Topic. The matched topic text is
-                    // computed but never used.
-                    string localTopic = xFrame.SelectSingleNode("//wsnt:Topic", nsmgr).InnerText.Trim();
+                    // Each notification is read from its own Topic and Message and handed on as an
+                    // event whose tag is the matched topic text.
+                    string localTopic = xFrame.SelectSingleNode("wsnt:Topic", nsmgr).InnerText.Trim();
                     string pattern = @"tns1:[A-Za-z0-9_]+\/([A-Za-z0-9_\/-]+)";
                     RegexOptions options = RegexOptions.Multiline;
+                    string matchValue = null;
                     foreach (Match m in Regex.Matches(localTopic, pattern, options))
                     {
-                        string matchValue = m.Groups[1].ToString().Replace("-", " ").Replace("_", " ").Replace("/", ": ");
+                        matchValue = m.Groups[1].ToString().Replace("-", " ").Replace("_", " ").Replace("/", ": ");
 
                     }
 
 
 
-                    XmlNode eventMsg = xFrame.SelectSingleNode("//wsnt:Message", nsmgr);
+                    XmlNode eventMsg = xFrame.SelectSingleNode("wsnt:Message", nsmgr);
 
-                    XmlAttributeCollection timeAttributes = xFrame.SelectSingleNode("//tt:Message", nsmgr).Attributes;
+                    XmlAttributeCollection timeAttributes = eventMsg.SelectSingleNode("tt:Message", nsmgr).Attributes;
                     DateTime xmlTimeUtc = DateTime.Now;
                     foreach (XmlAttribute attribute in timeAttributes)
                     {
                         if (attribute.LocalName == "UtcTime")
                         {
                             DateTime dtIvaTime = DateTime.Parse(attribute.Value);
-                            DateTime dtIvaTimeUtc = dtIvaTime.ToUniversalTime();
+                            xmlTimeUtc = dtIvaTime.ToUniversalTime();
                             break;
                         }
+                    }
+
+                    if (matchValue != null)
+                    {
+                        this.parseXmlEventObj(matchValue, xmlTimeUtc, 0, 0, 0, 0, 0, 0, 0, 0, 0, nsmgr);
                     }
                 }
             }
@@ -353,7 +363,6 @@ namespace MiviVel
                 int vehSpeed2 = 0;
                 int vehSpeed3 = 0;
                 int iTotalSpeeds = 0;
-                DateTime dtMetaKeeper = DateTime.Now;
 
                 foreach (XmlNode xObj in xFrame.SelectNodes("tt:Object", xmlNamespaceManager))
                 {
@@ -777,11 +786,10 @@ namespace MiviVel
 
                     int iCount = m_metadataCompacter.Count;
                     // Batching happens only when ten events have built up, or when more than 60
-                    // seconds have passed. dtMetaKeeper is set again on every call, so in practice
-                    // only the count of ten triggers it.
-                    if (iCount >= 10 || (DateTime.Now - dtMetaKeeper).TotalSeconds > 60)
+                    // seconds have passed since the last batch.
+                    if (iCount >= 10 || (DateTime.Now - m_dtMetaKeeper).TotalSeconds > 60)
                     {
-                        dtMetaKeeper = DateTime.Now;
+                        m_dtMetaKeeper = DateTime.Now;
                         List<IxdalinMetadata> filteredMetadata = new List<IxdalinMetadata>();
                         filteredMetadata.Add(m_metadataCompacter.ElementAt(0));
                         bool bItemFound = false;

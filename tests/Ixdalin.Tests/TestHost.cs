@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Text;
 using AutoMapper;
@@ -22,6 +23,7 @@ namespace Ixdalin.Tests
         public static readonly Guid OnvifMetadata = new Guid("b23f13aa-1f1d-4d87-865a-d1d706584504");
 
         public Engine Engine { get; } = new Engine();
+        public List<Camera> Cameras { get; } = new List<Camera>();
 
         /// <summary>
         /// DbManager configures AutoMapper's static mapper, which takes one configuration a
@@ -47,6 +49,7 @@ namespace Ixdalin.Tests
                 Engine.Archive.RecordFrame(stream.StreamId, recorded.AddMilliseconds(10 * i), Encoding.ASCII.GetBytes(frames[i]));
             }
             Engine.Archive.RecordPicture(camera.Guid, new Bitmap(320, 240));
+            Cameras.Add(camera);
             return camera;
         }
     }

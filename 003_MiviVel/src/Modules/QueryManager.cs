@@ -54,7 +54,7 @@ namespace MiviVel.Modules
                         }
                     }
 
-                    m_cameraReportProcessor.ProcessCameraReportCustomQuery(query,
+                    m_cameraReportProcessor.ProcessCameraReportCustomQuery(query, filteredCameras,
                         () => m_canceledQueryCache.Contains(GetMemoryCacheKeyFor(args.MessageId, args.Query.QueryId)),
                         (resultDataSet, succeeded, queryResultError, queryType) =>
                         {

@@ -1,5 +1,6 @@
 using PluginCommon;
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -26,10 +27,10 @@ namespace MiviVel.Reports
         }
         
          /// <summary>
-         /// Sends a single batch holding every matching row. Nothing is sent if the query is
-         /// cancelled before or during the row loop, or if the store returns null.
+         /// Sends a single batch holding every matching row of the given cameras. Nothing is sent if
+         /// the query is cancelled before or during the row loop, or if the store returns null.
          /// </summary>
-         public void ProcessCameraReportCustomQuery(CustomQuery query, Func<bool> isQueryCancelled,
+         public void ProcessCameraReportCustomQuery(CustomQuery query, IList<Guid> cameras, Func<bool> isQueryCancelled,
                     QueryManager.SendQueryResultBatch sendQueryResultBatch)
                 {
                     if (isQueryCancelled())
@@ -70,7 +71,7 @@ namespace MiviVel.Reports
                     resultDataTable.Columns.Add("BikeCount", typeof(int));
                     resultDataTable.Columns.Add("HumanCount", typeof(int));
 
-                    var eventsList = m_dbManager.GetAllEventsWithFilters(query.QueryEntities, startDate, endDate, cameraReportFilter); 
+                    var eventsList = m_dbManager.GetAllEventsWithFilters(cameras, startDate, endDate, cameraReportFilter); 
                     if (eventsList == null)
                         return;
 
