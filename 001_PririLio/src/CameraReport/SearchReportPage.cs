@@ -41,8 +41,8 @@ namespace PririLio.CameraReport
 
         protected override List<EntityType> EntityTypes
         {
-            // The entity filter picks servers, not cameras; cameras come from the custom filter.
-            get { return new List<EntityType> { EntityType.Server }; }
+            // The entity filter picks the cameras whose events are searched.
+            get { return new List<EntityType> { EntityType.Camera }; }
         }
 
 
@@ -171,6 +171,13 @@ namespace PririLio.CameraReport
 
     public class SearchReportPageDescriptor : PageDescriptor
     {
+        private IEngine m_sdk;
+
+        public override void Initialize(IEngine sdk)
+        {
+            m_sdk = sdk;
+        }
+
         public override ImageSource Thumbnail
         {
             get { return HelperFunc.GetIconImageSource(); }

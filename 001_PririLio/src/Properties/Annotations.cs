@@ -4,6 +4,14 @@ using System;
 namespace PririLio.Properties
 {
     /// <summary>
+    /// Marks the method that raises PropertyChanged for the property it is given.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class NotifyPropertyChangedInvocatorAttribute : Attribute
+    {
+    }
+
+    /// <summary>
     /// Conditions an assertion method can check on its argument.
     /// </summary>
     public enum AssertionConditionType

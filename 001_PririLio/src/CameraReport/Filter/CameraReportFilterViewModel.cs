@@ -183,6 +183,14 @@ namespace PririLio.CameraReport.Filter
             OnPropertyChanged("IsCrossingLine");
             OnPropertyChanged("LowerSpeedValue");
             OnPropertyChanged("UpperSpeedValue");
+            OnPropertyChanged("IsCheckedFace");
+            OnPropertyChanged("IsCheckedHuman");
+            OnPropertyChanged("IsCheckedVehicle");
+            OnPropertyChanged("IsCheckedBus");
+            OnPropertyChanged("IsCheckedCar");
+            OnPropertyChanged("IsCheckedBike");
+            OnPropertyChanged("IsCheckedBicycle");
+            OnPropertyChanged("SelectedSpeedValue");
         }
         
         public event PropertyChangedEventHandler PropertyChanged;

@@ -126,7 +126,7 @@ namespace PririLio.ui.selection
                 throw new ArgumentNullException("sdk");
             this.SdkEngine = sdk;
             
-            EntityConfigurationQuery query = sdk.ReportManager.CreateReportQuery(ReportType.Configuration)
+            EntityConfigurationQuery query = sdk.ReportManager.CreateReportQuery(ReportType.EntityConfiguration)
             as EntityConfigurationQuery;
             if (query == null)
                 return;
