@@ -103,7 +103,7 @@ namespace Ixdalin.Tests
         }
 
         [Fact]
-        public void RegularCleanupRemovesWhatIsPastRetention()
+        public void RetentionCleanupRemovesWhatIsPastRetention()
         {
             Store("Car");
             var all = new IxdalinCameraReportFilter { IsCheckedCar = true };
@@ -112,6 +112,12 @@ namespace Ixdalin.Tests
             Assert.Single(Search(all));
             Assert.Equal("Regular", m_dbManager.GetDatabaseCleanupThresholds().Single().Name);
             m_dbManager.DatabaseCleanup("Regular", 0);
+            Assert.Empty(Search(all));
+
+            Store("Car");
+            m_dbManager.DeleteWithRetentionTimestamp(DateTime.UtcNow.AddMinutes(-1));
+            Assert.Single(Search(all));
+            m_dbManager.DeleteWithRetentionTimestamp(DateTime.UtcNow);
             Assert.Empty(Search(all));
         }
 

@@ -121,6 +121,11 @@ namespace Ixdalin.Tests
                 Assert.Equal(new[] { "CrossingLine: Entry", "MotionAlarm", "ObjectInField" }, tags);
 
                 Assert.Empty(((IDbManager)plugin.DatabaseManager).GetAllEventsWithFilters(new[] { unconfigured.Guid }, DateTime.MinValue, DateTime.UtcNow, AllClasses));
+
+                // Only the role's cameras are searched, whatever the query names.
+                m_role.SpecificConfiguration = SerializationHelper.SerializeToString(PluginConfig.GetDefaultConfig());
+                m_host.Engine.RaiseEntityInvalidated(m_role.Guid, false);
+                Assert.Empty(Report(AllClasses)[0].Results.Results.Tables[0].Rows);
             }
         }
 
