@@ -113,14 +113,11 @@ namespace Genetec.Sdk.Plugin.Objects
         public DatabaseCleanupThreshold(string name, string title, bool isEnabled, int defaultRetentionPeriod)
         {
             Name = name;
-            Title = title;
-            IsEnabled = isEnabled;
-            DefaultRetentionPeriod = defaultRetentionPeriod;
         }
 
+        /// <summary>
+        /// What the host passes back to DatabaseCleanup.
+        /// </summary>
         public string Name { get; }
-        public string Title { get; }
-        public bool IsEnabled { get; }
-        public int DefaultRetentionPeriod { get; }
     }
 }

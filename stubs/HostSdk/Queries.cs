@@ -220,7 +220,7 @@ namespace Genetec.Sdk.Queries.Video
     public class VideoThumbnailQuery : ReportQuery
     {
         private readonly Engine m_engine;
-        private readonly List<Tuple<Guid, DateTime, int>> m_ranges = new List<Tuple<Guid, DateTime, int>>();
+        private readonly List<Tuple<Guid, int>> m_ranges = new List<Tuple<Guid, int>>();
 
         internal VideoThumbnailQuery(Engine engine)
         {
@@ -232,14 +232,12 @@ namespace Genetec.Sdk.Queries.Video
         /// </summary>
         public void AddTimestampRange(Guid cameraGuid, DateTime start, DateTime end, int count, int width)
         {
-            m_ranges.Add(Tuple.Create(cameraGuid, start, width));
+            m_ranges.Add(Tuple.Create(cameraGuid, width));
         }
 
         protected override DataTable Run()
         {
             var table = new DataTable();
-            table.Columns.Add("Camera", typeof(Guid));
-            table.Columns.Add("Timestamp", typeof(DateTime));
             table.Columns.Add("Thumbnail", typeof(byte[]));
             foreach (var range in m_ranges)
             {
@@ -250,12 +248,12 @@ namespace Genetec.Sdk.Queries.Video
                 }
                 lock (picture)
                 {
-                    var height = Math.Max(1, picture.Height * range.Item3 / picture.Width);
-                    using (var thumbnail = new Bitmap(picture, range.Item3, height))
+                    var height = Math.Max(1, picture.Height * range.Item2 / picture.Width);
+                    using (var thumbnail = new Bitmap(picture, range.Item2, height))
                     using (var stream = new MemoryStream())
                     {
                         thumbnail.Save(stream, ImageFormat.Jpeg);
-                        table.Rows.Add(range.Item1, range.Item2, stream.ToArray());
+                        table.Rows.Add(stream.ToArray());
                     }
                 }
             }
