@@ -43,7 +43,7 @@ namespace Ixdalin.Tests
             camera.MetadataStreams.Add(stream);
             Engine.AddEntity(unit);
             Engine.AddEntity(camera);
-            var recorded = DateTime.UtcNow.AddSeconds(-50);
+            var recorded = DateTime.UtcNow.AddSeconds(-5);
             for (int i = 0; i < frames.Length; i++)
             {
                 Engine.Archive.RecordFrame(stream.StreamId, recorded.AddMilliseconds(10 * i), Encoding.ASCII.GetBytes(frames[i]));
