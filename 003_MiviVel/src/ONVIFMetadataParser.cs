@@ -794,20 +794,11 @@ namespace MiviVel
                         filteredMetadata.Add(m_metadataCompacter.ElementAt(0));
                         bool bItemFound = false;
 
-                        // Event 0 is always kept. Event i+1 is kept only if no neighbouring pair
-                        // from i onward compares as similar, so one similar pair later in the
-                        // batch drops every event before it.
+                        // Event 0 is always kept. Event i+1 is dropped only when it is a near
+                        // duplicate of event i, the one just before it.
                         for (int i = 0; i < iCount-1; i++)
                         {
-                            bItemFound = false;
-                            for (int j = 0; j < iCount - 1 - i; j++)
-                            {
-                                if (this.MetadataCompare(m_metadataCompacter.ElementAt(i + j), m_metadataCompacter.ElementAt(i + j + 1)))
-                                {
-                                    bItemFound = true;
-                                    break;
-                                }
-                            }
+                            bItemFound = this.MetadataCompare(m_metadataCompacter.ElementAt(i), m_metadataCompacter.ElementAt(i + 1));
 
                             if (bItemFound == false)
                             {

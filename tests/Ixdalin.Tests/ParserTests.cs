@@ -49,13 +49,13 @@ namespace Ixdalin.Tests
         {
             Assert.Empty(ParseAll("km/hr", StreetEveryFiveMinutes(9)).m_cameraEventsQueue);
 
-            // The second frame repeats the first ten seconds later; the others are five minutes apart.
+            // The tenth frame repeats the ninth ten seconds later; the others are five minutes apart.
             var frames = StreetEveryFiveMinutes(10);
-            frames[1] = Frames.Street(Frames.Start.AddSeconds(10));
+            frames[9] = Frames.Street(Frames.Start.AddMinutes(40).AddSeconds(10));
             var times = ParseAll("km/hr", frames).m_cameraEventsQueue.Select(e => e.EventTime).ToList();
 
             Assert.Equal(9, times.Count);
-            Assert.DoesNotContain(Frames.Start.AddSeconds(10), times);
+            Assert.DoesNotContain(Frames.Start.AddMinutes(40).AddSeconds(10), times);
         }
     }
 }
