@@ -12,7 +12,13 @@ fi
 # The stand-in for the host's SQL Server: the newest PostgreSQL installed, on this machine.
 version=$(ls /usr/lib/postgresql | sort -n | tail -n 1)
 pg_lsclusters -h | grep -q "^$version main" || pg_createcluster "$version" main
-pg_ctlcluster "$version" main start 2>/dev/null || pg_ctlcluster "$version" main status >/dev/null
+# A server killed without a shutdown can leave its socket's lock file behind, naming a process that
+# is gone or a zombie, and the server then refuses to start; while the cluster is down, nothing holds it.
+if ! pg_ctlcluster "$version" main status >/dev/null; then
+    port=$(pg_lsclusters -h | awk -v v="$version" '$1 == v && $2 == "main" { print $3 }')
+    rm -f "/var/run/postgresql/.s.PGSQL.$port.lock"
+    pg_ctlcluster "$version" main start
+fi
 su postgres -c "psql -tAc \"SELECT 1 FROM pg_roles WHERE rolname = 'ixdalin'\"" | grep -q 1 ||
     su postgres -c "psql -c \"CREATE ROLE ixdalin LOGIN PASSWORD 'ixdalin'\""
 su postgres -c "psql -tAc \"SELECT 1 FROM pg_database WHERE datname = 'ixdalin'\"" | grep -q 1 ||
