@@ -61,7 +61,8 @@ namespace MiviVel
 
         /// <summary>
         /// Holds one parser per camera configured for metadata search. Four worker loops iterate
-        /// it, and only UpdateCameraList adds or removes entries.
+        /// it, and only UpdateCameraList changes it, by putting a new list in its place, so no
+        /// loop's foreach sees the list it walks change.
         /// </summary>
         private List<ONVIFMetadataParser> m_listONVIFMetadataParser =
             new List<ONVIFMetadataParser>();
@@ -443,9 +444,9 @@ namespace MiviVel
                             {
                                 if (onvifMetadataParser.m_camera.Guid == camera.Guid)
                                 {
-                                    // Removes at most one parser. The break ends the foreach
-                                    // before it continues over the changed list.
-                                    m_listONVIFMetadataParser.Remove(onvifMetadataParser);
+                                    // Removes at most one parser.
+                                    m_listONVIFMetadataParser = m_listONVIFMetadataParser
+                                        .Where(p => p != onvifMetadataParser).ToList();
                                     break;
                                 }
                             }
@@ -475,7 +476,8 @@ namespace MiviVel
                             ONVIFMetadataParser onvifMetadataParser =
                                 new ONVIFMetadataParser(Engine, camera, m_speedMetric);
                             //add camera to the list of cameras supporting the metadata search            
-                            m_listONVIFMetadataParser.Add(onvifMetadataParser);
+                            m_listONVIFMetadataParser = new List<ONVIFMetadataParser>(
+                                m_listONVIFMetadataParser) { onvifMetadataParser };
                         }
                     }
                 }
