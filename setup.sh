@@ -13,9 +13,10 @@ fi
 version=$(ls /usr/lib/postgresql | sort -n | tail -n 1)
 pg_lsclusters -h | grep -q "^$version main" || pg_createcluster "$version" main
 # A server killed without a shutdown can leave its socket's lock file behind, naming a process that
-# is gone or a zombie, and the server then refuses to start; while the cluster is down, nothing holds it.
-if ! pg_ctlcluster "$version" main status >/dev/null; then
-    port=$(pg_lsclusters -h | awk -v v="$version" '$1 == v && $2 == "main" { print $3 }')
+# is gone or a zombie, and the server then refuses to start. pg_lsclusters counts a zombie as down
+# (its command line is empty), and while the cluster is down, nothing holds that file.
+read -r port status < <(pg_lsclusters -h | awk -v v="$version" '$1 == v && $2 == "main" { print $3, $4 }')
+if [[ $status != online* ]]; then
     rm -f "/var/run/postgresql/.s.PGSQL.$port.lock"
     pg_ctlcluster "$version" main start
 fi
