@@ -72,9 +72,10 @@ namespace Ixdalin.Tests
             Store("CrossingLine");
             Store("ObjectInField");
             Store("Region: ObjectInField");
+            Store("Face");
 
             Assert.Equal(new[] { "Car : count 2" }, Search(new IxdalinCameraReportFilter { IsCheckedCar = true }));
-            Assert.Equal(7, Search(new IxdalinCameraReportFilter
+            Assert.Equal(8, Search(new IxdalinCameraReportFilter
             {
                 IsCheckedHuman = true, IsCheckedVehicle = true, IsCheckedBus = true,
                 IsCheckedCar = true, IsCheckedBike = true, IsCheckedBicycle = true
@@ -87,6 +88,7 @@ namespace Ixdalin.Tests
             }));
             Assert.Equal(new[] { "Class : Person count 1" }, Search(new IxdalinCameraReportFilter { IsCheckedHuman = true, UpperSpeedValue = "6" }));
 
+            Assert.Equal(new[] { "Face" }, Search(new IxdalinCameraReportFilter { IsCheckedFace = true }));
             Assert.Equal(new[] { "MotionAlarm" }, Search(new IxdalinCameraReportFilter { IsMotionAlarm = true }));
             Assert.Equal(new[] { "CrossingLine" }, Search(new IxdalinCameraReportFilter { IsCrossingLine = true }));
             Assert.Equal(new[] { "ObjectInField" }, Search(new IxdalinCameraReportFilter { IsCheckedObject = true }));

@@ -97,6 +97,7 @@ namespace PluginPersistence.Modules
             // configuration.
             Mapper.Initialize(cfg => {
                 cfg.CreateMap<IxdalinCameraEvents, OnvifObjectDBModel>();
+                cfg.CreateMap<OnvifObjectDBModel, IxdalinCameraEvents>();
             });
         }
 
@@ -213,6 +214,15 @@ namespace PluginPersistence.Modules
                         foreach (Guid selectedCamera in selectedCameras)
                         {
                             listEvents.AddRange(GetVehicle(selectedCamera, startDateTime, endDateTime));
+                        }
+                    }
+
+                    if (filter.IsCheckedFace)
+                    {
+                        eventFound = true;
+                        foreach (Guid selectedCamera in selectedCameras)
+                        {
+                            listEvents.AddRange(GetFace(selectedCamera, startDateTime, endDateTime));
                         }
                     }
 
