@@ -37,13 +37,12 @@ namespace PririLio.ui
         }
 
         /// <summary>
-        /// The button follows only this change's added items, not the whole selection. A change
-        /// that only deselects items disables it even if other items are still selected.
+        /// The button is enabled while any item is selected.
         /// </summary>
         private void CameraListBox_SelectionChanged(object sender,
             System.Windows.Controls.SelectionChangedEventArgs e)
         {
-            if (e.AddedItems.Count > 0)
+            if (cameraListBoxView.SelectedItems.Count > 0)
             {
                 RemoveCamera.IsEnabled = true;
             }
@@ -370,6 +369,8 @@ namespace PririLio.ui
                 localPluginRole.SpecificConfiguration = SerializationHelper.SerializeToString(
                     pluginConfig);
 
+                // Reload the visible list, so a Save does not write a stale one back.
+                Refresh();
                 OnPropertyChanged(string.Empty);
             });
         }

@@ -27,15 +27,16 @@ namespace PririLio.CameraReport.Filter
 
             //Get the selected country from Control Panel
             var rk = Registry.CurrentUser.OpenSubKey("Control Panel\\International\\Geo");
-            // Reads the user's region as a geo ID string; the key and the value are assumed to
-            // exist and be numeric.
-            string geoID = (string)rk.GetValue("Nation");
+            // Reads the user's region as a geo ID string; a missing key or value matches no
+            // region.
+            string geoID = (string)rk?.GetValue("Nation");
+            rk?.Dispose();
 
             //Select the country according to registry value
-            var unitsSystem = CultureInfo.GetCultures(CultureTypes.SpecificCultures).Select(x => new RegionInfo(x.ToString())).FirstOrDefault(r => r.GeoId == int.Parse(geoID));
+            var unitsSystem = CultureInfo.GetCultures(CultureTypes.SpecificCultures).Select(x => new RegionInfo(x.ToString())).FirstOrDefault(r => geoID != null && r.GeoId == int.Parse(geoID));
 
-            //If the country is specific to USA, UK, or Wales, display the miles per hour 
-            if (unitsSystem.Name == "en-GB" || unitsSystem.Name == "en-US" || unitsSystem.Name == "cy-GB")
+            //If the country is the USA or the UK, display the miles per hour 
+            if (unitsSystem?.TwoLetterISORegionName == "GB" || unitsSystem?.TwoLetterISORegionName == "US")
             {
                 lblSpeedMetric.Content = "mph";
                 m_logger.TraceInformation("Selected mph based on system profile");

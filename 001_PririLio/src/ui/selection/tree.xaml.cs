@@ -136,9 +136,12 @@ namespace PririLio.ui.selection
             foreach (DataRow row in query.Query().Data.Rows)
             {
                 Camera camera = (Camera)sdk.GetEntity((Guid)row[0]);
+                // Null if the camera is not accessible by the current user or not licensed.
+                if (camera == null)
+                    continue;
                 this.camerasFromFrontEnd.Add(new CamData(camera.Guid, camera.Name, camera.GetIcon(true)));
             }
-            Refresh(this.camerasFromFrontEnd);
+            Refresh(allreadyAddedCameras);
         }
 
         /// <summary>
@@ -410,8 +413,11 @@ namespace PririLio.ui.selection
 
         private void Collapse()
         {
+            // The children's cameras leave the selection with them, as their checks do.
             foreach (EntityIt child in children)
             {
+                child.IsChecked = false;
+                child.IsExpanded = false;
                 Tree.RemoveItem(child);
             }
             children.Clear();
