@@ -67,6 +67,8 @@ namespace MiviVel
         /// </summary>
         public async void FetchMetadata(DateTime dtUtcNow, int nMinutes)
         {
+            PlaybackStreamReader streamReader = null;
+            CancellationTokenSource tokenSource = null;
             try
             {
                 if (m_camera == null)
@@ -110,14 +112,13 @@ namespace MiviVel
                     return;
                 }
 
-                PlaybackStreamReader streamReader = PlaybackStreamReader.CreateReader(m_engine, m_camera.Guid, streamId);
-                var tokenSource = new CancellationTokenSource();
+                streamReader = PlaybackStreamReader.CreateReader(m_engine, m_camera.Guid, streamId);
+                tokenSource = new CancellationTokenSource();
 
                 //Create ConnectAsync task and race 
                 Task connectAsyncTask = streamReader.ConnectAsync(tokenSource.Token);
-                // Connect and each read are each given one second. On a timeout the reader and
-                // token source are left undisposed, because the method returns or breaks before
-                // the cleanup.
+                // Connect and each read are each given one second. On a timeout, as on any other
+                // way out, the finally below cancels the token and disposes the reader.
                 if (await Task.WhenAny(connectAsyncTask, Task.Delay(TimeSpan.FromSeconds(1))) != connectAsyncTask)
                 {
                     m_logger.TraceInformation("Ixdalin Metadata Search Plugin: ConnectAsync Timed out for " + m_camera.Name);
@@ -167,18 +168,13 @@ namespace MiviVel
                         var arrData = asyncReadOP.Data;
                         byte[] byteArr = new byte[arrData.Count];
                         System.Buffer.BlockCopy(arrData.Array, (int)arrData.Offset, byteArr, 0, (int)arrData.Count);
-                        // The payload is decoded as ASCII, so any byte above 127 becomes '?'
-                        // before the XML is parsed.
-                        string strXml = System.Text.Encoding.ASCII.GetString(byteArr);
+                        // The payload is decoded as UTF-8, the XML's default encoding.
+                        string strXml = System.Text.Encoding.UTF8.GetString(byteArr);
                         m_onvifXmlMetadataQueue.Enqueue(strXml);
-                        asyncReadOP.Dispose();
                     }
+                    asyncReadOP.Dispose();
 
                 }
-
-                tokenSource.Cancel();
-                tokenSource.Dispose();
-                streamReader.Dispose();
             }
             catch (NullReferenceException ex)
             {
@@ -187,6 +183,12 @@ namespace MiviVel
             catch (Exception ex)
             {
                 m_logger.TraceError("Ixdalin Metadata plugin: FetchMetadata returned exception: " + ex.ToString());
+            }
+            finally
+            {
+                tokenSource?.Cancel();
+                tokenSource?.Dispose();
+                streamReader?.Dispose();
             }
         }
 
@@ -374,7 +376,7 @@ namespace MiviVel
                         }
                     }
 
-                    foreach (XmlAttribute xAtt in xObj.SelectSingleNode("tt:Appearance", xmlNamespaceManager).Attributes)
+                    foreach (XmlAttribute xAtt in xObj.SelectSingleNode("tt:Appearance", xmlNamespaceManager)?.Attributes?.Cast<XmlAttribute>() ?? Enumerable.Empty<XmlAttribute>())
                     {
                         if (xAtt.LocalName == "velocity")
                         {
@@ -963,9 +965,9 @@ namespace MiviVel
             IxdalinIVAObject ivaObj = null;
             try
             {
-                // The bound is read again on every pass while items are dequeued and re-enqueued.
-                // So the loop can stop before it has checked every entry.
-                for (int i = 0; i < m_cameraIVAObject.Count; i++)
+                // The bound is read once, so each entry queued at the start is checked once, whether
+                // it is discarded or re-enqueued.
+                for (int i = 0, iQueued = m_cameraIVAObject.Count; i < iQueued; i++)
                 {
                     if (m_cameraIVAObject.TryDequeue(out ivaObj))
                     {
@@ -1131,10 +1133,9 @@ namespace MiviVel
                 {
                     strTransX = xTransNode.Attributes["x"].Value;
                     string strTransY = xTransNode.Attributes["y"].Value;
-                    // double.Parse uses the current culture, so a comma-decimal locale misreads
-                    // values such as "0.5".
-                    fTransX = double.Parse(strTransX);
-                    fTransY = double.Parse(strTransY);
+                    // The values use a dot as decimal separator whatever the system's culture.
+                    fTransX = double.Parse(strTransX, CultureInfo.InvariantCulture);
+                    fTransY = double.Parse(strTransY, CultureInfo.InvariantCulture);
                 }
             }
 
@@ -1165,8 +1166,8 @@ namespace MiviVel
                 {
                     strScaleX = xScaleNode.Attributes["x"].Value;
                     string strScaleY = xScaleNode.Attributes["y"].Value;
-                    fScaleX = double.Parse(strScaleX);
-                    fScaleY = double.Parse(strScaleY);
+                    fScaleX = double.Parse(strScaleX, CultureInfo.InvariantCulture);
+                    fScaleY = double.Parse(strScaleY, CultureInfo.InvariantCulture);
                 }
             }
             catch (Exception ex)
@@ -1233,17 +1234,20 @@ namespace MiviVel
                 return;
             }
 
-            // A missing BoundingBox makes xShape null. The exception that follows is not caught
-            // here and rises to ParseMetadata's loop, which stops processing the remaining
-            // objects.
+            // An object with no BoundingBox, such as a polygon, is skipped.
+            if (xShape == null)
+            {
+                return;
+            }
+
             string attributeString = xShape.Attributes["left"].Value;
-            boundingBox.left = double.Parse(attributeString);
+            boundingBox.left = double.Parse(attributeString, CultureInfo.InvariantCulture);
             attributeString = xShape.Attributes["top"].Value;
-            boundingBox.top = double.Parse(attributeString);
+            boundingBox.top = double.Parse(attributeString, CultureInfo.InvariantCulture);
             attributeString = xShape.Attributes["right"].Value;
-            boundingBox.right = double.Parse(attributeString);
+            boundingBox.right = double.Parse(attributeString, CultureInfo.InvariantCulture);
             attributeString = xShape.Attributes["bottom"].Value;
-            boundingBox.bottom = double.Parse(attributeString);
+            boundingBox.bottom = double.Parse(attributeString, CultureInfo.InvariantCulture);
 
 
             // The order is scale, then translate, then halve, then add 0.5, then flip Y. For

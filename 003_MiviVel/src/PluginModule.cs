@@ -43,10 +43,10 @@ namespace MiviVel
     {
         private PluginCommon.PluginConfig m_pluginConfig;
         /// <summary>
-        /// Raised by the invalidation handler and cleared by the camera-list thread. While it is
-        /// true, the next pass of that thread rebuilds the parser list.
+        /// Raised at the start and by the invalidation handler, and cleared by the camera-list
+        /// thread. While it is true, the next pass of that thread rebuilds the parser list.
         /// </summary>
-        public bool m_pluginConfigChanged = false;
+        public bool m_pluginConfigChanged = true;
 
         /// <summary>
         /// This is static, so InitCameraList changes it for every instance. A parser keeps the unit
@@ -143,7 +143,7 @@ namespace MiviVel
                         break;
                     }
 
-                    m_pluginConfig.CameraList.Remove(camera.EntityGuid);
+                    m_pluginConfig.CameraList = m_pluginConfig.CameraList.Where(g => g != camera.EntityGuid).ToList();
                     myRole.SpecificConfiguration =
                         SerializationHelper.SerializeToString(m_pluginConfig);
                 }
@@ -181,15 +181,17 @@ namespace MiviVel
             RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Control Panel\International\Geo");
 
             // Nation holds the Windows GeoId as a decimal string. It is matched against the region
-            // of each specific culture.
-            string geoID = (string)key.GetValue("Nation");
+            // of each specific culture. A missing key or value matches no region.
+            string geoID = (string)key?.GetValue("Nation");
+            key?.Dispose();
 
             RegionInfo region = CultureInfo.GetCultures(CultureTypes.SpecificCultures)
                 .Select(x => new RegionInfo(x.ToString()))
-                .FirstOrDefault(r => r.GeoId == int.Parse(geoID));
+                .FirstOrDefault(r => geoID != null && r.GeoId == int.Parse(geoID));
 
-            // Only these three names select mph. Any other region name selects km/hr.
-            if (region.Name == "en-GB" || region.Name == "en-US" || region.Name == "cy-GB")
+            // Only the United Kingdom and the United States select mph. Any other region, or none,
+            // selects km/hr.
+            if (region?.TwoLetterISORegionName == "GB" || region?.TwoLetterISORegionName == "US")
             {
                 m_speedMetric = "mph";
                 m_logger.TraceInformation($"MiviVel selected mph based on system profile");
@@ -394,7 +396,7 @@ namespace MiviVel
 
         /// <summary>
         /// The flag is cleared before the rebuild, so a change that arrives during the rebuild
-        /// triggers another pass.
+        /// triggers another pass. A rebuild that fails raises it again, so the next pass retries.
         /// </summary>
         private void UpdateCameraList()
         {
@@ -425,8 +427,9 @@ namespace MiviVel
                 {
                     var camera = (Camera)Engine.GetEntity((Guid)row[0]);
 
-                    // Cameras without a metadata stream are neither added nor removed here.
-                    if ((camera.MetadataStreams.Count) > 0) //camera is valid for metadata search
+                    // Cameras without a metadata stream, or that cannot be fetched, are neither
+                    // added nor removed here.
+                    if ((camera?.MetadataStreams.Count) > 0) //camera is valid for metadata search
                     {
                         var gid = Guid.Empty;
                         foreach (var cameraGid in m_pluginConfig.CameraList)
@@ -482,7 +485,10 @@ namespace MiviVel
                     }
                 }
             }
-            catch (Exception e) {}
+            catch (Exception e)
+            {
+                m_pluginConfigChanged = true;
+            }
         }
         
         /// <summary>
@@ -515,6 +521,7 @@ namespace MiviVel
         {
             StopPluginThreads();
             Engine.EntitiesInvalidated -= EngineOnEntitiesInvalidated;
+            Engine.EntitiesRemoved -= OnEntitiesRemoved;
             AppDomain.CurrentDomain.AssemblyResolve -= OnCurrentDomainAssemblyResolve;
         }
 

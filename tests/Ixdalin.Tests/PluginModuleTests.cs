@@ -34,14 +34,17 @@ namespace Ixdalin.Tests
         private Role m_role;
         private int m_messageId;
 
+        /// <summary>
+        /// Starts the plug-in for a role whose configuration already lists the cameras, in the
+        /// United States (GeoId 244).
+        /// </summary>
         private PluginModule Start(params Camera[] configured)
         {
             Registry.CurrentUser.CreateSubKey(@"Control Panel\International\Geo").SetValue("Nation", "244");
             Mapper.Reset();
             m_role = PluginLoader.CreateRole(m_host.Engine, typeof(PluginModule));
-            var plugin = PluginLoader.Start<PluginModule>(m_host.Engine, m_role);
             m_role.SpecificConfiguration = SerializationHelper.SerializeToString(new PluginConfig { CameraList = configured.Select(c => c.Guid).ToList() });
-            m_host.Engine.RaiseEntityInvalidated(m_role.Guid, false);
+            var plugin = PluginLoader.Start<PluginModule>(m_host.Engine, m_role);
             m_host.Engine.ReportManager.QueryResultSent += (sender, e) =>
             {
                 lock (m_sent)
@@ -114,6 +117,7 @@ namespace Ixdalin.Tests
                 Assert.Equal(13, rows.Count);
                 Assert.All(rows, r => Assert.Equal(street.Guid, (Guid)r["CameraName"]));
                 Assert.All(rows, r => Assert.NotEmpty((byte[])r["Snapshot"]));
+                Assert.Contains(rows.Select(r => (string)r["CustomTag"]), t => t.Contains("Detected speeds :  22mph 27mph 18mph"));
                 Assert.True(sent[1].IsCompletion && sent[1].Succeeded);
 
                 var tags = Report(new IxdalinCameraReportFilter { IsMotionAlarm = true, IsCrossingLine = true, IsCheckedObject = true })[0]
@@ -126,6 +130,17 @@ namespace Ixdalin.Tests
                 m_role.SpecificConfiguration = SerializationHelper.SerializeToString(PluginConfig.GetDefaultConfig());
                 m_host.Engine.RaiseEntityInvalidated(m_role.Guid, false);
                 Assert.Empty(Report(AllClasses)[0].Results.Results.Tables[0].Rows);
+            }
+        }
+
+        [Fact]
+        public void StartsWhenTheRegionIsMissing()
+        {
+            Registry.CurrentUser.CreateSubKey(@"Control Panel\International\Geo").DeleteValue("Nation", false);
+            Mapper.Reset();
+            using (var plugin = PluginLoader.Start<PluginModule>(m_host.Engine, PluginLoader.CreateRole(m_host.Engine, typeof(PluginModule))))
+            {
+                Assert.Equal("Ixdalin Metadata Search Plugin is up and running", plugin.State.Description);
             }
         }
 

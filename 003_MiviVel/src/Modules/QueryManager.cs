@@ -63,7 +63,7 @@ namespace MiviVel.Modules
                                 QuerySource = args.QuerySource,
                                 Results = resultDataSet,
                                 ReportQueryType = queryType,
-                                Succeeded = true,
+                                Succeeded = succeeded,
                                 ResultSource = m_pluginGuid,
                                 Error = queryResultError,
                             });

@@ -87,7 +87,7 @@ namespace MiviVel.Reports
 
                         if(string.IsNullOrEmpty(entityTypeWrapper.Snapshot))
                         {
-                            row["Snapshot"] = null;
+                            row["Snapshot"] = DBNull.Value;
                         }
                         else
                         {
@@ -103,6 +103,7 @@ namespace MiviVel.Reports
                                 // produced before the using block closes it.
                                 image = Image.FromStream(ms);
                                 snapshotBytes = image.ToByteArray();
+                                image.Dispose();
                             }
 
                             row["Snapshot"] = snapshotBytes;
