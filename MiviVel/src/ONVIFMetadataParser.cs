@@ -33,13 +33,13 @@ namespace MiviVel
         private Logger m_logger = Logger.CreateClassLogger(typeof(IxdalinMetadata));
         private List<IxdalinONVIFBoundingBox> m_onvifBoundingBox = new List<IxdalinONVIFBoundingBox>();
         private List<IxdalinMetadata> m_metadataCompacter = new List<IxdalinMetadata>();
-        private float m_velocityMultiplier = (float)3.6;
+        private float m_velocityMultiplier = 3.6f;
         private Guid m_onvifMetadataGuid = new Guid("b23f13aa-1f1d-4d87-865a-d1d706584504");
 
         /// <summary>
         /// When the last batch of analytics events left, or the parser was created.
         /// </summary>
-        private DateTime m_dtMetaKeeper = DateTime.Now;
+        private DateTime m_dtLastBatch = DateTime.Now;
 
         public ONVIFMetadataParser(IEngine engine, Camera camera, string metric)
         {
@@ -50,13 +50,13 @@ namespace MiviVel
             // last parser created sets the unit label for every instance.
             if (metric != "km/hr")
             {
-                m_velocityMultiplier = (float)2.23694;
+                m_velocityMultiplier = 2.23694f;
                 m_speedMetric = "mph";
             }
             else
             {
                 m_speedMetric = "km/hr";
-                m_velocityMultiplier = (float)3.6;
+                m_velocityMultiplier = 3.6f;
             }
         }
 
@@ -134,18 +134,18 @@ namespace MiviVel
 
                 while (bLoop)
                 {
-                    RawDataContent asyncReadOP = null;
+                    RawDataContent rawDataContent = null;
                     try
                     {
                         //Create Start Task and race it to check for timeouts
-                        Task<RawDataContent> somethingTask = streamReader.ReadAsync(tokenSource.Token);
-                        if (await Task.WhenAny(somethingTask, Task.Delay(TimeSpan.FromSeconds(1))) != somethingTask)
+                        Task<RawDataContent> readTask = streamReader.ReadAsync(tokenSource.Token);
+                        if (await Task.WhenAny(readTask, Task.Delay(TimeSpan.FromSeconds(1))) != readTask)
                         {
                             m_logger.TraceInformation("Ixdalin Metadata Search Plugin: ReadAsync Timed out for " + m_camera.Name);
                             break;
                         }
 
-                        asyncReadOP = somethingTask.Result;
+                        rawDataContent = readTask.Result;
                     }
                     catch (Exception)
                     {
@@ -153,26 +153,26 @@ namespace MiviVel
                         break;
                     }
 
-                    if (asyncReadOP == null)
+                    if (rawDataContent == null)
                     {
                         break;
                     }
 
-                    if (asyncReadOP.FrameTime >= dtUtcNow) //exit read loop if we have reached our end time
+                    if (rawDataContent.FrameTime >= dtUtcNow) //exit read loop if we have reached our end time
                     {
                         bLoop = false;
                     }
 
-                    if (asyncReadOP.Format == EncodingType.Binary)
+                    if (rawDataContent.Format == EncodingType.Binary)
                     {
-                        var arrData = asyncReadOP.Data;
+                        var arrData = rawDataContent.Data;
                         byte[] byteArr = new byte[arrData.Count];
                         System.Buffer.BlockCopy(arrData.Array, (int)arrData.Offset, byteArr, 0, (int)arrData.Count);
                         // The payload is decoded as UTF-8, the XML's default encoding.
                         string strXml = System.Text.Encoding.UTF8.GetString(byteArr);
                         m_onvifXmlMetadataQueue.Enqueue(strXml);
                     }
-                    asyncReadOP.Dispose();
+                    rawDataContent.Dispose();
 
                 }
             }
@@ -251,13 +251,13 @@ namespace MiviVel
             //<VideoAnalytics
             //tt:VideoAnalytics
             // analytics metadata
-            XmlNode xVideoNode = null;
+            XmlNode xEventNode = null;
             try
             {
                 // Video analytics are processed before the event section, so frames with no
                 // tt:Event still produce analytics events.
                 this.handleVideoAnalytics(nsmgr, xDocElement);
-                xVideoNode = xDocElement.SelectSingleNode("//tt:Event", nsmgr);
+                xEventNode = xDocElement.SelectSingleNode("//tt:Event", nsmgr);
             }
 
             catch (Exception ex)
@@ -266,18 +266,18 @@ namespace MiviVel
                 return;
             }
 
-            if (xVideoNode == null)
+            if (xEventNode == null)
             {
                 return;
             }
 
             try
             {
-                foreach (XmlNode xFrame in xVideoNode.SelectNodes("wsnt:NotificationMessage", nsmgr))
+                foreach (XmlNode xNotification in xEventNode.SelectNodes("wsnt:NotificationMessage", nsmgr))
                 {
                     // Each notification is read from its own Topic and Message and handed on as an
                     // event whose tag is the matched topic text.
-                    string localTopic = xFrame.SelectSingleNode("wsnt:Topic", nsmgr).InnerText.Trim();
+                    string localTopic = xNotification.SelectSingleNode("wsnt:Topic", nsmgr).InnerText.Trim();
                     string pattern = @"tns1:[A-Za-z0-9_]+\/([A-Za-z0-9_\/-]+)";
                     RegexOptions options = RegexOptions.Multiline;
                     string matchValue = null;
@@ -289,7 +289,7 @@ namespace MiviVel
 
 
 
-                    XmlNode eventMsg = xFrame.SelectSingleNode("wsnt:Message", nsmgr);
+                    XmlNode eventMsg = xNotification.SelectSingleNode("wsnt:Message", nsmgr);
 
                     XmlAttributeCollection timeAttributes = eventMsg.SelectSingleNode("tt:Message", nsmgr).Attributes;
                     DateTime xmlTimeUtc = DateTime.Now;
@@ -311,7 +311,7 @@ namespace MiviVel
             }
             catch (Exception ex)
             {
-                m_logger.TraceInformation("XML parsing object failed " + xVideoNode.ToString() + "  " + xVideoNode.InnerText.ToString() + " " + ex.ToString());
+                m_logger.TraceInformation("XML parsing object failed " + xEventNode.ToString() + "  " + xEventNode.InnerText.ToString() + " " + ex.ToString());
             }
         }
 
@@ -554,74 +554,74 @@ namespace MiviVel
                 // object in the frame, so this decides whether the whole frame produces one event.
                 if (speed != 0 || strDetailedInfo != "" || strObjClass != "")
                 {
-                    string strtemp = strObjClass + strDetailedInfo2 + strDetailedInfo;
+                    string strDescription = strObjClass + strDetailedInfo2 + strDetailedInfo;
 
                     // The counts are taken before duplicate words are removed, so they reflect how
                     // many objects reported each class. "Vehical" is matched with that exact
                     // spelling.
-                    int iCarCount = CountStringOccurrences(strtemp, "Car");
-                    int iTruckCount = CountStringOccurrences(strtemp, "Truck");
-                    int iBusCount = CountStringOccurrences(strtemp, "Bus");
-                    int iBikeCount = CountStringOccurrences(strtemp, "Bike");
-                    int iHumanCount = CountStringOccurrences(strtemp, "Human");
-                    int iFaceCount = CountStringOccurrences(strtemp, "Face");
-                    int iVehCount = CountStringOccurrences(strtemp, "Vehical");
-                    int iSpeedCount = CountStringOccurrences(strtemp, "Speed");
+                    int iCarCount = CountStringOccurrences(strDescription, "Car");
+                    int iTruckCount = CountStringOccurrences(strDescription, "Truck");
+                    int iBusCount = CountStringOccurrences(strDescription, "Bus");
+                    int iBikeCount = CountStringOccurrences(strDescription, "Bike");
+                    int iHumanCount = CountStringOccurrences(strDescription, "Human");
+                    int iFaceCount = CountStringOccurrences(strDescription, "Face");
+                    int iVehCount = CountStringOccurrences(strDescription, "Vehical");
+                    int iSpeedCount = CountStringOccurrences(strDescription, "Speed");
 
                     // Split by spaces and use HashSet to remove duplicates
                     char[] whiteSpace = new char[] { ' ' };
                     // Duplicate words are removed ignoring case, so repeated class names collapse
                     // into one word before they are expanded into labels. The HashSet enumeration
                     // order is used here as the word order.
-                    var words = new HashSet<string>(strtemp.Split(whiteSpace, StringSplitOptions.RemoveEmptyEntries), StringComparer.OrdinalIgnoreCase);
-                    strtemp = string.Join(" ", words);
+                    var words = new HashSet<string>(strDescription.Split(whiteSpace, StringSplitOptions.RemoveEmptyEntries), StringComparer.OrdinalIgnoreCase);
+                    strDescription = string.Join(" ", words);
 
-                    strtemp = strtemp.Replace("   ", " ");
-                    strtemp = strtemp.Replace("  ", " ");
+                    strDescription = strDescription.Replace("   ", " ");
+                    strDescription = strDescription.Replace("  ", " ");
 
                     if (iHumanCount > 1)
                     {
                         // When there is no human, the Replace finds nothing and the text is left
                         // unchanged.
-                        strtemp = strtemp.Replace("Human", "Class : Person count " + iHumanCount.ToString() + "\n" + humanSpeedString + "\n");
+                        strDescription = strDescription.Replace("Human", "Class : Person count " + iHumanCount.ToString() + "\n" + humanSpeedString + "\n");
                     }
                     else
                     {
-                        strtemp = strtemp.Replace("Human", "Class : Person count 1\n" +  humanSpeedString + "\n");
+                        strDescription = strDescription.Replace("Human", "Class : Person count 1\n" +  humanSpeedString + "\n");
                     }
 
                     if (iFaceCount > 1)
                     {
-                        strtemp = strtemp.Replace("Face", "Face: count " + iFaceCount.ToString() + "\n");
+                        strDescription = strDescription.Replace("Face", "Face: count " + iFaceCount.ToString() + "\n");
                     }
                     else
                     {
-                        strtemp = strtemp.Replace("Face", "Face\n");
+                        strDescription = strDescription.Replace("Face", "Face\n");
                     }
 
                     if (iVehCount > 1)
                     {
-                        strtemp = strtemp.Replace("Vehical", "Class : Vehicle count " + iVehCount.ToString() + "\n");
+                        strDescription = strDescription.Replace("Vehical", "Class : Vehicle count " + iVehCount.ToString() + "\n");
                     }
                     else
                     {
-                        strtemp = strtemp.Replace("Vehical", "Class : Vehicle\n");
+                        strDescription = strDescription.Replace("Vehical", "Class : Vehicle\n");
                     }
 
                     if (iSpeedCount > 1)
                     {
-                        strtemp = strtemp.Replace("Speed", "\nDetected speeds : " );
+                        strDescription = strDescription.Replace("Speed", "\nDetected speeds : " );
                     }
                     else
                     {
-                        strtemp = strtemp.Replace("Speed", "\nSpeed");
+                        strDescription = strDescription.Replace("Speed", "\nSpeed");
                     }
 
-                    strtemp = strtemp.Replace("\n  \n", "\n");
-                    strtemp = strtemp.Replace("\n \n", "\n");
-                    strtemp = strtemp.Replace("\n  ", "\n");
-                    strtemp = strtemp.Replace("\n ", "\n");
-                    strtemp = strtemp.Replace("\n\n", "\n");
+                    strDescription = strDescription.Replace("\n  \n", "\n");
+                    strDescription = strDescription.Replace("\n \n", "\n");
+                    strDescription = strDescription.Replace("\n  ", "\n");
+                    strDescription = strDescription.Replace("\n ", "\n");
+                    strDescription = strDescription.Replace("\n\n", "\n");
 
                     strVehInfo = strVehInfo.Replace("Likelihood :", "");
                     if (strVehInfo != "")
@@ -645,46 +645,46 @@ namespace MiviVel
 
                     if (iBusCount > 1)
                     {
-                        strtemp = strtemp.Replace("Bus", "Bus : count " + iBusCount.ToString() + "\n");
+                        strDescription = strDescription.Replace("Bus", "Bus : count " + iBusCount.ToString() + "\n");
                     }
                     else
                     {
                         // When a class was seen once, its word is removed, because the vehicle
                         // likelihood line already names it.
-                        strtemp = strtemp.Replace("Bus", "");
+                        strDescription = strDescription.Replace("Bus", "");
                     }
 
                     if (iBikeCount > 1)
                     {
-                        strtemp = strtemp.Replace("Bike", "Bike : count " + iBikeCount.ToString() + "\n");
+                        strDescription = strDescription.Replace("Bike", "Bike : count " + iBikeCount.ToString() + "\n");
                     }
                     else
                     {
-                        strtemp = strtemp.Replace("Bike", "");
+                        strDescription = strDescription.Replace("Bike", "");
                     }
 
                     if (iCarCount > 1)
                     {
-                        strtemp = strtemp.Replace("Car", "Car : count " + iCarCount.ToString() + "\n");
+                        strDescription = strDescription.Replace("Car", "Car : count " + iCarCount.ToString() + "\n");
                     }
                     else
                     {
-                        strtemp = strtemp.Replace("Car", "");
+                        strDescription = strDescription.Replace("Car", "");
                     }
 
                     if (iTruckCount > 1)
                     {
-                        strtemp = strtemp.Replace("Truck", "Truck : count " + iTruckCount.ToString() + "\n");
+                        strDescription = strDescription.Replace("Truck", "Truck : count " + iTruckCount.ToString() + "\n");
                     }
                     else
                     {
-                        strtemp = strtemp.Replace("Truck", "");
+                        strDescription = strDescription.Replace("Truck", "");
                     }
 
                     // The Replace calls are chained to collapse blank lines and leading spaces
                     // left behind by the label substitutions. Their order matters, because each
                     // one works on the output of the one before.
-                    string strCurrent = (strtemp + strVehInfo).Replace("\n\n\n", "\n").Replace("\n\n", "\n").Replace("\n  \n", "\n").Replace("\n \n", "\n").Replace("\n  ", "\n").Replace("\n ", "\n").Replace("\n\n", "\n").Replace("\n\n\n", "\n");
+                    string strCurrent = (strDescription + strVehInfo).Replace("\n\n\n", "\n").Replace("\n\n", "\n").Replace("\n  \n", "\n").Replace("\n \n", "\n").Replace("\n  ", "\n").Replace("\n ", "\n").Replace("\n\n", "\n").Replace("\n\n\n", "\n");
 
                     string[] strArray = strCurrent.Split(new[] { "\n" }, StringSplitOptions.None);
                     List<string> modifiedList = new List<string>();
@@ -781,17 +781,16 @@ namespace MiviVel
                     evt.BusCount = iBusCount;
                     evt.BikeCount = iBikeCount;
                     evt.HumanCount = iHumanCount;
-                    IxdalinONVIFBoundingBox boundingBox = new IxdalinONVIFBoundingBox();
-                    evt.boundingBox = boundingBox;
+                    evt.boundingBox = new IxdalinONVIFBoundingBox();
 
                     m_metadataCompacter.Add(evt);
 
                     int iCount = m_metadataCompacter.Count;
                     // Batching happens only when ten events have built up, or when more than 60
                     // seconds have passed since the last batch.
-                    if (iCount >= 10 || (DateTime.Now - m_dtMetaKeeper).TotalSeconds > 60)
+                    if (iCount >= 10 || (DateTime.Now - m_dtLastBatch).TotalSeconds > 60)
                     {
-                        m_dtMetaKeeper = DateTime.Now;
+                        m_dtLastBatch = DateTime.Now;
                         List<IxdalinMetadata> filteredMetadata = new List<IxdalinMetadata>();
                         filteredMetadata.Add(m_metadataCompacter.ElementAt(0));
                         bool bItemFound = false;
@@ -870,7 +869,7 @@ namespace MiviVel
         }
 
 
-        private int ComputeIVADistance(string source, string target)
+        private int ComputeLevenshteinDistance(string source, string target)
         {
             if (source == null || target == null) return 0;
             if (source.Length == 0 || target.Length == 0) return 0;
@@ -915,7 +914,7 @@ namespace MiviVel
             if (source.Length == 0 || target.Length == 0) return 0;
             if (source == target) return 1;
 
-            int distance = ComputeIVADistance(source, target);
+            int distance = ComputeLevenshteinDistance(source, target);
             // Similarity is one minus the edit distance over the longer length. For example, a
             // distance of 3 between strings of 10 and 8 characters gives 1 - 3/10 = 0.7. An empty
             // or null input gives 0, not 1.
@@ -955,8 +954,7 @@ namespace MiviVel
             evt.TruckCount = TruckCount;
             evt.HumanCount = HumanCount;
             evt.BikeCount = BikeCount;
-            IxdalinONVIFBoundingBox boundingBox = new IxdalinONVIFBoundingBox();
-            evt.boundingBox = boundingBox;
+            evt.boundingBox = new IxdalinONVIFBoundingBox();
             m_cameraEventsQueue.Enqueue(evt);
         }
 
@@ -1358,9 +1356,7 @@ namespace MiviVel
 
             try
             {
-                var item = m_engine.ReportManager.CreateReportQuery(ReportType.VideoThumbnail);
-
-                VideoThumbnailQuery query = item as VideoThumbnailQuery;
+                VideoThumbnailQuery query = m_engine.ReportManager.CreateReportQuery(ReportType.VideoThumbnail) as VideoThumbnailQuery;
 
                 if (query != null)
                 {
