@@ -49,7 +49,7 @@ namespace MiviVel
         public bool m_pluginConfigChanged = true;
 
         /// <summary>
-        /// This is static, so InitCameraList changes it for every instance. A parser keeps the unit
+        /// This is static, so InitSpeedMetric changes it for every instance. A parser keeps the unit
         /// that was current when it was created.
         /// </summary>
         private static string m_speedMetric = "km/hr";
@@ -104,7 +104,7 @@ namespace MiviVel
 
             // The speed unit is chosen before the threads start, so parsers created by the
             // camera-list thread get it.
-            InitCameraList(m_pluginConfig);
+            InitSpeedMetric();
             
             StartPluginThreads();
         }
@@ -173,10 +173,9 @@ namespace MiviVel
             }
         }
         /// <summary>
-        /// Only picks the speed unit from the current user's Windows region. The argument is not
-        /// read.
+        /// Picks the speed unit from the current user's Windows region.
         /// </summary>
-        private void InitCameraList(PluginConfig pluginConfig)
+        private void InitSpeedMetric()
         {
             RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Control Panel\International\Geo");
 
@@ -470,8 +469,6 @@ namespace MiviVel
 
                         if (!foundCamera) //camera is not already in the list
                         {
-                            var cameraUnit = Engine.GetEntity(camera.Unit) as VideoUnit;
-                            var ipAddress = cameraUnit?.IPAddress;
                             m_logger.TraceInformation(
                                 "Ixdalin Metadata Search Plugin adding camera " + camera.Name);
 

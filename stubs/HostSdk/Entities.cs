@@ -45,7 +45,6 @@ namespace Genetec.Sdk.Entities
         {
         }
 
-        public System.Net.IPAddress IPAddress { get; set; }
         public string Manufacturer { get; set; }
     }
 
