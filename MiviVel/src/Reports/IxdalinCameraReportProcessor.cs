@@ -76,7 +76,7 @@ namespace MiviVel.Reports
                         return;
 
                     //create output data set
-                    foreach (var entityTypeWrapper in eventsList)
+                    foreach (var cameraEvent in eventsList)
                     {
                         if (isQueryCancelled())
                         {
@@ -85,7 +85,7 @@ namespace MiviVel.Reports
 
                         var row = resultDataTable.NewRow();
 
-                        if(string.IsNullOrEmpty(entityTypeWrapper.Snapshot))
+                        if(string.IsNullOrEmpty(cameraEvent.Snapshot))
                         {
                             row["Snapshot"] = DBNull.Value;
                         }
@@ -93,7 +93,7 @@ namespace MiviVel.Reports
                         {
                             // Snapshots are stored as base64. Invalid base64 throws here, which
                             // aborts the whole query and reports it as failed.
-                            byte[] bytes = Convert.FromBase64String(entityTypeWrapper.Snapshot);
+                            byte[] bytes = Convert.FromBase64String(cameraEvent.Snapshot);
 
                             Image image;
                             byte[] snapshotBytes;
@@ -108,14 +108,14 @@ namespace MiviVel.Reports
 
                             row["Snapshot"] = snapshotBytes;
                         }
-                        row["CameraName"] = entityTypeWrapper.CameraName;
-                        row["EventTime"] = entityTypeWrapper.EventTime;
-                        row["CustomTag"] = entityTypeWrapper.CustomTag;
-                        row["CarCount"] = entityTypeWrapper.CarCount;
-                        row["TruckCount"] = entityTypeWrapper.TruckCount;
-                        row["BusCount"] = entityTypeWrapper.BusCount;
-                        row["BikeCount"] = entityTypeWrapper.BikeCount;
-                        row["HumanCount"] = entityTypeWrapper.HumanCount;
+                        row["CameraName"] = cameraEvent.CameraName;
+                        row["EventTime"] = cameraEvent.EventTime;
+                        row["CustomTag"] = cameraEvent.CustomTag;
+                        row["CarCount"] = cameraEvent.CarCount;
+                        row["TruckCount"] = cameraEvent.TruckCount;
+                        row["BusCount"] = cameraEvent.BusCount;
+                        row["BikeCount"] = cameraEvent.BikeCount;
+                        row["HumanCount"] = cameraEvent.HumanCount;
                         resultDataTable.Rows.Add(row);
                     }
 
