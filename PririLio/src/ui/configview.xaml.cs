@@ -82,15 +82,15 @@ namespace PririLio.ui
                     return;
                 // ToList hands the dialog a snapshot of the listed cameras, so later edits to the
                 // page list are not seen by the dialog.
-                var dlg2 = new PririLio.ui.selection.SelectionDialog(
+                var selectionDialog = new PririLio.ui.selection.SelectionDialog(
                     (Genetec.Sdk.Engine)((Genetec.Sdk.Workspace.Pages.Page)this.DataContext).Workspace.Sdk,
                     ((CfgPage)DataContext).CameraListBox.ToList());
-                var dlg1 = new SelectionModel();
-                dlg2.DataContext = dlg1;
-                Window dlg = new Window()
+                var selectionModel = new SelectionModel();
+                selectionDialog.DataContext = selectionModel;
+                Window window = new Window()
                 {
                     Title = "Select camera",
-                    Content = dlg2,
+                    Content = selectionDialog,
                     BorderBrush = new SolidColorBrush(Color.FromArgb(158, 158, 158, 255)),
                     ResizeMode = ResizeMode.NoResize,
                     Width = 450,
@@ -98,13 +98,13 @@ namespace PririLio.ui
                 };
                 // ShowDialog blocks until the window closes. The checked items are then read
                 // whichever way the window was closed.
-                dlg.ShowDialog();
-                foreach (var value in dlg2.CameraTree.SelectedItemList.ToList<Guid>())
+                window.ShowDialog();
+                foreach (var value in selectionDialog.CameraTree.SelectedItemList.ToList<Guid>())
                 {
                     // GetEntity can return null or a non-camera entity for a checked GUID. Only
                     // entities that cast to Camera are added.
                     Camera entity = ((Genetec.Sdk.Workspace.Pages.Page)this.DataContext).Workspace.Sdk.GetEntity(value) as Camera;
-                    if (entity != (Camera)null)
+                    if (entity != null)
                         ((CfgPage) DataContext).CameraListBox.Add(new CamData(entity.Guid, entity.Name, entity.GetIcon(true)));
                 }
 
@@ -123,10 +123,10 @@ namespace PririLio.ui
     public class CamData
     {
 
-        public CamData(Guid guid, string cameradInfo, ImageSource entityIcon)
+        public CamData(Guid guid, string displayData, ImageSource entityIcon)
         {
             this.Id = guid;
-            this.DisplayData = cameradInfo;
+            this.DisplayData = displayData;
             this.EntityIcon = entityIcon;
         }
 
