@@ -12,11 +12,11 @@ namespace PririLio.ui.selection
         /// Lists the cameras, areas and servers of the engine, starting from the cameras already
         /// added, and enables OK only while something is selected.
         /// </summary>
-        public SelectionDialog(Genetec.Sdk.Engine engine, List<CamData> allreadyAddedCameras)
+        public SelectionDialog(Genetec.Sdk.Engine engine, List<CamData> alreadyAddedCameras)
         {
             InitializeComponent();
             CameraTree.EntityFilter = new List<EntityType> { EntityType.Camera, EntityType.Area, EntityType.Server };
-            CameraTree.Initialize(engine, allreadyAddedCameras);
+            CameraTree.Initialize(engine, alreadyAddedCameras);
             CameraTree.SelectedItemChanged += SelectedItemChanged;
         }
 

@@ -120,7 +120,7 @@ namespace PririLio.ui.selection
         /// The query returns every camera in the system. Column 0 of each row is read as the camera
         /// GUID.
         /// </summary>
-        public void Initialize(Engine sdk, List<CamData> allreadyAddedCameras)
+        public void Initialize(Engine sdk, List<CamData> alreadyAddedCameras)
         {
             if (sdk == null)
                 throw new ArgumentNullException("sdk");
@@ -141,14 +141,14 @@ namespace PririLio.ui.selection
                     continue;
                 this.camerasFromFrontEnd.Add(new CamData(camera.Guid, camera.Name, camera.GetIcon(true)));
             }
-            Refresh(allreadyAddedCameras);
+            Refresh(alreadyAddedCameras);
         }
 
         /// <summary>
         /// Only the system configuration root is created here. Its descendants are created when a
         /// branch is expanded. If the root cannot be fetched, the tree stays empty.
         /// </summary>
-        public void Refresh(List<CamData> allreadyAddedCameras)
+        public void Refresh(List<CamData> alreadyAddedCameras)
         {
             ClearItems();
             this.entityItems.Clear();
@@ -158,7 +158,7 @@ namespace PririLio.ui.selection
                 return;
 
             this.entityItems.Add(new EntityIt(SdkEngine, this,
-                systemConfig, allreadyAddedCameras));
+                systemConfig, alreadyAddedCameras));
 
         }
 
@@ -245,10 +245,10 @@ namespace PririLio.ui.selection
         /// The registered name must stay "IsChecked" to match the CLR property that the XAML
         /// binding uses.
         /// </summary>
-        public static readonly DependencyProperty CheckBoxSetProperty =
-            DependencyProperty.Register("IsChecked", typeof(bool), typeof(EntityIt), new PropertyMetadata(false, OnCheckBoxSetPropertyChanged));
+        public static readonly DependencyProperty IsCheckedProperty =
+            DependencyProperty.Register("IsChecked", typeof(bool), typeof(EntityIt), new PropertyMetadata(false, OnPropertyIsCheckedChanged));
 
-        public static readonly DependencyProperty CheckBoxVisibleSetProperty =
+        public static readonly DependencyProperty IsCheckboxVisibleProperty =
             DependencyProperty.Register("IsCheckboxVisible", typeof(Visibility), typeof(EntityIt));
         private static readonly DependencyPropertyKey IconPropertyKey =
             DependencyProperty.RegisterReadOnly("Icon", typeof(ImageSource), typeof(EntityIt), new PropertyMetadata(null));
@@ -268,7 +268,7 @@ namespace PririLio.ui.selection
 
         private List<CamData> camList;
 
-        private Guid typGuid = new Guid("b23f13aa-1f1d-4d87-865a-d1d706584504");
+        private Guid onvifMetadataGuid = new Guid("b23f13aa-1f1d-4d87-865a-d1d706584504");
         private readonly Genetec.Sdk.Diagnostics.Logging.Core.Logger m_logger =
             Genetec.Sdk.Diagnostics.Logging.Core.Logger.CreateClassLogger(typeof(IxdalinObjectSearchClient));
 
@@ -281,7 +281,7 @@ namespace PririLio.ui.selection
         /// entity and Tree must be assigned before IsChecked. Setting it to true runs the change
         /// callback, which uses both.
         /// </summary>
-        internal EntityIt(IEngine sdkEngine, TreeSelector tree, Entity entity, EntityIt parent, List<CamData> allreadyAddedCameras)
+        internal EntityIt(IEngine sdkEngine, TreeSelector tree, Entity entity, EntityIt parent, List<CamData> alreadyAddedCameras)
         {
             if (sdkEngine == null)
                 throw new ArgumentNullException("sdkEngine");
@@ -289,7 +289,7 @@ namespace PririLio.ui.selection
             if (entity == null)
                 throw new ArgumentNullException("entity");
 
-            camList = allreadyAddedCameras;
+            camList = alreadyAddedCameras;
 
             #region Not camera
             if (entity.EntityType != EntityType.Camera)
@@ -363,14 +363,14 @@ namespace PririLio.ui.selection
         /// </summary>
         public bool IsChecked
         {
-            get { return (bool)GetValue(CheckBoxSetProperty); }
-            set { SetValue(CheckBoxSetProperty, value); }
+            get { return (bool)GetValue(IsCheckedProperty); }
+            set { SetValue(IsCheckedProperty, value); }
         }
 
         public Visibility IsCheckboxVisible
         {
-            get { return (Visibility)GetValue(CheckBoxVisibleSetProperty); }
-            set { SetValue(CheckBoxVisibleSetProperty, value); }
+            get { return (Visibility)GetValue(IsCheckboxVisibleProperty); }
+            set { SetValue(IsCheckboxVisibleProperty, value); }
         }
         
         /// <summary>
@@ -403,11 +403,11 @@ namespace PririLio.ui.selection
             entityIt.OnIsExpandedChanged();
         }
 
-        private static void OnCheckBoxSetPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        private static void OnPropertyIsCheckedChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             EntityIt entityIt = d as EntityIt;
             if (entityIt == null) return;
-            entityIt.OnCheckBoxSetPropertyChanged();
+            entityIt.OnIsCheckedChanged();
         }
 
 
@@ -441,13 +441,13 @@ namespace PririLio.ui.selection
                 if (child == null)
                     continue;
 
-                EntityIt oIt = new EntityIt(
+                EntityIt childItem = new EntityIt(
                     this.sdkEngine,
                     this.Tree,
                     child,
                     this,
                     this.camList);
-                unsortedItList.Add(oIt);
+                unsortedItList.Add(childItem);
             }
             // Sorting by Name uses the default string comparer, which follows the current culture.
             // The sorted nodes are then added one by one.
@@ -491,7 +491,7 @@ namespace PririLio.ui.selection
         /// <summary>
         /// Also runs for nodes created already checked from a checked parent, for any entity type.
         /// </summary>
-        private void OnCheckBoxSetPropertyChanged()
+        private void OnIsCheckedChanged()
         {
             // Add the entity to the selection or remove it
             if (IsChecked)
@@ -545,7 +545,7 @@ namespace PririLio.ui.selection
                     else
                     {
                         // loop thru to see the metadata stream has correct guid
-                        var streamIt = cam.MetadataStreams.FirstOrDefault(x => x.MediaType == typGuid);
+                        var streamIt = cam.MetadataStreams.FirstOrDefault(x => x.MediaType == onvifMetadataGuid);
                     }
                     return true;
                 }
