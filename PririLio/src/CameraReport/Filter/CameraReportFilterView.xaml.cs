@@ -26,17 +26,17 @@ namespace PririLio.CameraReport.Filter
             this.Loaded += CameraReportFilterView_Loaded;
 
             //Get the selected country from Control Panel
-            var rk = Registry.CurrentUser.OpenSubKey("Control Panel\\International\\Geo");
+            var key = Registry.CurrentUser.OpenSubKey("Control Panel\\International\\Geo");
             // Reads the user's region as a geo ID string; a missing key or value matches no
             // region.
-            string geoID = (string)rk?.GetValue("Nation");
-            rk?.Dispose();
+            string geoID = (string)key?.GetValue("Nation");
+            key?.Dispose();
 
             //Select the country according to registry value
-            var unitsSystem = CultureInfo.GetCultures(CultureTypes.SpecificCultures).Select(x => new RegionInfo(x.ToString())).FirstOrDefault(r => geoID != null && r.GeoId == int.Parse(geoID));
+            var region = CultureInfo.GetCultures(CultureTypes.SpecificCultures).Select(x => new RegionInfo(x.ToString())).FirstOrDefault(r => geoID != null && r.GeoId == int.Parse(geoID));
 
             //If the country is the USA or the UK, display the miles per hour 
-            if (unitsSystem?.TwoLetterISORegionName == "GB" || unitsSystem?.TwoLetterISORegionName == "US")
+            if (region?.TwoLetterISORegionName == "GB" || region?.TwoLetterISORegionName == "US")
             {
                 lblSpeedMetric.Content = "mph";
                 m_logger.TraceInformation("Selected mph based on system profile");
