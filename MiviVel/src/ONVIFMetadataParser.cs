@@ -357,7 +357,7 @@ namespace MiviVel
                 int obj_id = 0;
                 int speed = 0;
                 string strDetailedInfo = "";
-                string strDetailedInfo2 = "";
+                string strOtherTypes = "";
                 string humanSpeedString = "";
                 int humanSpeed = 0;
                 bool bIsHuman = false;
@@ -416,28 +416,28 @@ namespace MiviVel
                                     }
                                 }
                             }
-                            XmlNode xLocOtherTypes = xLocClass.SelectSingleNode("tt:Extension", xmlNamespaceManager);
+                            XmlNode xLocExtension = xLocClass.SelectSingleNode("tt:Extension", xmlNamespaceManager);
 
-                            if (xLocOtherTypes != null)
+                            if (xLocExtension != null)
                             {
-                                XmlNode xOtherTypes = xLocOtherTypes.SelectSingleNode("tt:OtherTypes", xmlNamespaceManager);
+                                XmlNode xOtherTypes = xLocExtension.SelectSingleNode("tt:OtherTypes", xmlNamespaceManager);
 
                                 if (xOtherTypes != null)
                                 {
-                                    string OtherTypes = xOtherTypes["tt:Type"]?.InnerText;
+                                    string strOtherType = xOtherTypes["tt:Type"]?.InnerText;
 
                                     // This condition is always true because of ||. A missing type
-                                    // therefore falls through, and a null OtherTypes gets appended
+                                    // therefore falls through, and a null strOtherType gets appended
                                     // as empty text.
-                                    if (OtherTypes != null || OtherTypes != "")
+                                    if (strOtherType != null || strOtherType != "")
                                     {
-                                        if(OtherTypes == "Human")
+                                        if(strOtherType == "Human")
                                         {
                                             bIsHuman = true;
                                         }
-                                        if (strClass != OtherTypes)
+                                        if (strClass != strOtherType)
                                         {
-                                            strDetailedInfo2 = strDetailedInfo2 + " " + OtherTypes;
+                                            strOtherTypes = strOtherTypes + " " + strOtherType;
                                         }
                                         
                                     }
@@ -554,7 +554,7 @@ namespace MiviVel
                 // object in the frame, so this decides whether the whole frame produces one event.
                 if (speed != 0 || strDetailedInfo != "" || strObjClass != "")
                 {
-                    string strDescription = strObjClass + strDetailedInfo2 + strDetailedInfo;
+                    string strDescription = strObjClass + strOtherTypes + strDetailedInfo;
 
                     // The counts are taken before duplicate words are removed, so they reflect how
                     // many objects reported each class. "Vehical" is matched with that exact
@@ -823,7 +823,7 @@ namespace MiviVel
                 speed = 0;
                 strDetailedInfo = "";
                 strObjClass = "";
-                strDetailedInfo2 = "";
+                strOtherTypes = "";
                 strVehInfo = "";
                 obj_id = 0;
             }
